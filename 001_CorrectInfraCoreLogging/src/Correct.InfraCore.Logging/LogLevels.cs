@@ -1,0 +1,11 @@
+namespace Correct.InfraCore.Logging
+{
+    public enum LogLevels
+    {
+        Debug,
+        Info,
+        Warning,
+        Error,
+        Fatal
+    }
+}

@@ -1,0 +1,20 @@
+namespace Correct.InfraCore.Logging
+{
+    public static class LogManager
+	{
+        internal static ILogger Instance { get; set; }
+
+        public static void SetInstance(ILogger instance) => Instance = instance;
+
+        public static ILogger GetLogger()
+        {
+            if (Instance == null)
+            {
+                var dummyLogger = new DummyLogger();
+                Instance = dummyLogger;
+            }
+
+            return Instance;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Correct.Medium.App.Worker.Settings
+{
+    public class CommonSettings
+    {
+        public int WorkerIntervalInSeconds { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Correct.Medium.Domain
+{
+    public class HandlerSettingsAttribute : Attribute
+    {
+        public HandlerSettingsAttribute()
+        {
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Correct.Medium.Domain;
+
+public enum HandlerTypes
+{
+    Input,
+    Output
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Correct.Medium.Domain.Handlers;
+
+public class HandlerMetadata
+{
+    public string Key { get; set; }
+    public HandlerTypes Type { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace Correct.Medium.Domain.Recognition;
+
+public class Entities
+{
+    public string VinCode { get; set; }
+}

@@ -1,0 +1,8 @@
+namespace Correct.Medium.Domain.Recognition;
+
+public enum RecognitionStates
+{
+    Recognized,
+    Recognizing,
+    Error
+}

@@ -1,0 +1,6 @@
+namespace Correct.Medium.Domain.Validation.Services;
+
+public interface IValidationService
+{
+    ValidationResult Validate();
+}

@@ -1,0 +1,7 @@
+namespace Correct.Medium.Domain.Validation.Services
+{
+    public interface IValidationService
+    {
+        ValidationResult Validate();
+    }
+}

@@ -1,0 +1,7 @@
+namespace Correct.Medium.Domain.Validation
+{
+    public class ValidationWarning
+    {
+        public string Message { get; set; }
+    }
+}

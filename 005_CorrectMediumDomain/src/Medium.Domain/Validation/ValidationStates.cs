@@ -1,0 +1,8 @@
+namespace Correct.Medium.Domain.Validation;
+
+public enum ValidationStates
+{
+    Success,
+    Warning,
+    Error
+}

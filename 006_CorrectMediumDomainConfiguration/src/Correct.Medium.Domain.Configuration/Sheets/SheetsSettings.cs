@@ -1,0 +1,7 @@
+namespace Correct.Medium.Domain.Configuration.Sheets
+{
+    public class SheetsSettings
+    {
+        public IEnumerable<Sheet> Sheets { get; set; }
+    }
+}

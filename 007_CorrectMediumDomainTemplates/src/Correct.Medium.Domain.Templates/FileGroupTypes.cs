@@ -1,0 +1,18 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+
+namespace Correct.Medium.Domain.Templates
+{
+    [JsonConverter(typeof(StringEnumConverter))]
+    public enum FileGroupTypes
+    {
+        /// <summary>
+        /// Разделить по страницам
+        /// </summary>
+        PerPage,
+        /// <summary>
+        /// Разделить по исходным файлам
+        /// </summary>
+        PerSourceFile
+    }
+}

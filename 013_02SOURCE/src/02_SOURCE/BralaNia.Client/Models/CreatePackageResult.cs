@@ -1,0 +1,6 @@
+namespace BralaNia.Client.Models;
+
+public class CreatePackageResult
+{
+    public int PackageId { get; set; }
+}

@@ -1,0 +1,11 @@
+namespace BralaNia.Client.Models.Enums;
+
+public enum PackageRecognitionStates
+{
+    New,
+    Received,
+    Recognizing,
+    Recognized,
+    HasErrors,
+    TimedOut
+}

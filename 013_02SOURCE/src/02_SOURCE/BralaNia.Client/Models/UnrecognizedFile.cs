@@ -1,0 +1,6 @@
+namespace BralaNia.Client.Models;
+
+public class UnrecognizedFile: IImage
+{
+    public int Id { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace BralaNia.Client.Models;
+
+public class UploadedImageModel
+{
+    public int Id { get; set; }
+}

@@ -1,0 +1,10 @@
+namespace BralaNia.Client.Models
+{
+	public interface IImage
+	{
+		/// <summary>
+		/// Уникальный идентификатор изображения
+		/// </summary>
+		public int Id { get; set; }
+	}
+}
