@@ -10,7 +10,7 @@ namespace Correct.InfraCore.Logging.Serilog
       {
         case LogLevels.Debug:
           return SerilogLogEventLevel.Debug;
-        case LogLevels.Information:
+        case LogLevels.Info:
           return SerilogLogEventLevel.Information;
         case LogLevels.Warning:
           return SerilogLogEventLevel.Warning;

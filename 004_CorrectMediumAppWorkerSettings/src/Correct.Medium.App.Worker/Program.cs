@@ -59,13 +59,13 @@ namespace Correct.Medium.App.Worker
 
                 switch (validationRes.State)
                 {
-                    case ValidationStates.WithWarnings:
+                    case ValidationStates.Warning:
                         foreach (var warning in validationRes.Warnings)
                         {
                             LogManager.GetLogger().Warning(warning.Message);
                         }
-                        goto case ValidationStates.Valid;
-                    case ValidationStates.WithErrors:
+                        goto case ValidationStates.Success;
+                    case ValidationStates.Error:
                         foreach (var error in validationRes.Errors)
                         {
                             LogManager.GetLogger().Error(error.Message);
@@ -74,7 +74,7 @@ namespace Correct.Medium.App.Worker
                         LogManager.GetLogger().Fatal("Конфигурационный файл не прошел валидацию. Работа службы будет остановлена");
 
                         throw new FatalException("Конфигурационный файл не прошел валидацию. Работа службы будет остановлена");
-                    case ValidationStates.Valid:
+                    case ValidationStates.Success:
                         try
                         {
                             processingService.Restore();

@@ -9,10 +9,10 @@ namespace Correct.Medium.Domain.Templates
         /// <summary>
         /// Разделить по страницам
         /// </summary>
-        PerPage,
+        Single,
         /// <summary>
         /// Разделить по исходным файлам
         /// </summary>
-        PerSourceFile
+        MultiFile
     }
 }

@@ -10,7 +10,7 @@ namespace Correct.Medium.Domain.Templates
         /// <param name="template"></param>
         /// <param name="data"></param>
         /// <returns></returns>
-        string Process(string template, TemplateData data, string? unrecognizedFieldTemplate, IFieldSettingsResolver fieldSettingsResolver, int? rowIndex);
+        string Process(string template, TemplateData data, string? unrecognizedFieldTemplate, IFieldSettingsResolver fieldSettingsResolver, int? rowIndex = null);
 
         string GetFieldFormat(string template);
     }

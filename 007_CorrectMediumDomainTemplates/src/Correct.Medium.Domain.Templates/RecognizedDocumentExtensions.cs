@@ -5,14 +5,13 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
-using Correct.Medium.Domain.Configuration.Exceptions;
 using Code = Correct.Medium.Domain.Recognition.Code;
 
 namespace Correct.Medium.Domain.Templates
 {
     public static class RecognizedDocumentExtensions
     {
-        public static (string, float?, Entities) GetField(this RecognizedDocument doc, int packageId, string fieldKey, FieldSettings? settings, ITemplateProcessor templateProcessor, IFieldSettingsResolver resolver, int? rowIndex = default)
+        public static (string recognized, float? confidence, Entities entities) GetField(this RecognizedDocument doc, int packageId, string fieldKey, FieldSettings? settings, ITemplateProcessor templateProcessor, IFieldSettingsResolver resolver, int? rowIndex = default)
         {
             var fields = doc.Fields.Concat(
             [

@@ -16,7 +16,7 @@ public class TemplateData
 
     public string DefaultDatetimeFormat { get; } = "YMTHD";
 
-    public TemplateData(int packageId, DateTimeOffset receivedAt, RecognizedDocument document, IDictionary<string, string> customVariables = null)
+    public TemplateData(int packageId, DateTimeOffset receivedAt, RecognizedDocument document = null, IDictionary<string, string> customVariables = null)
     {
         PackageId = packageId;
         ReceivedAt = receivedAt;

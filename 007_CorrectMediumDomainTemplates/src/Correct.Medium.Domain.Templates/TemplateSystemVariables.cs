@@ -1,6 +1,5 @@
 using System.Text.Json.Serialization;
 using Correct.Medium.Domain.Configuration;
-using Correct.Medium.Domain.Configuration.System;
 
 namespace Correct.Medium.Domain.Templates
 {

@@ -38,6 +38,8 @@ namespace Correct.Medium.Handlers.Input.FileSystem
             }
         }
 
+        public Dictionary<int, Domain.Handlers.InputData> RestoreAndContinue() => throw new NotSupportedException($"{nameof(FileSystemInputHandler)} не поддерживает продолжение обработки восстановленных файлов");
+
         public Domain.Handlers.InputData Handle()
         {
             InfraCore.Logging.LogManager.GetLogger().Debug("FileSystemInputHandler: будет выполнен поиск файлов в папке");

@@ -50,10 +50,10 @@ namespace Correct.Medium.Domain.Configuration.Fields
     [JsonConverter(typeof(StringEnumConverter))]
     public enum FieldSourceTypes
     {
-        CustomField,
-        Barcode,
-        FileName,
-        Field,
-        Stamp
+        Relative,
+        Codes,
+        OriginalFileName,
+        SetField,
+        StampsCorresponding
     }
 }

@@ -59,7 +59,7 @@ namespace Correct.Medium.Handlers.Output.Debug
                         Parts = GetParts(secondDoc, "_second")
                     }
                 };
-                var request1 = new RestRequest("api/ActOfReconciliation/compare", Method.Post);
+                var request1 = new RestRequest("api/ActOfReconciliation/compare", Method.POST);
                 request1.AddJsonBody(new
                 {
                     main = mediumDto,
@@ -67,7 +67,7 @@ namespace Correct.Medium.Handlers.Output.Debug
                 });
                 client.Execute(request1);
 
-                var request2 = new RestRequest("api/ActOfReconciliation/compare", Method.Post);
+                var request2 = new RestRequest("api/ActOfReconciliation/compare", Method.POST);
                 request2.AddJsonBody(new
                 {
                     main = ncpDto,

@@ -3,6 +3,7 @@ using System.Linq;
 using Correct.Medium.Domain.Handlers;
 using Correct.Medium.Domain.Recognition;
 using BralaNia.Client.Models.Enums;
+using Domain = Correct.Medium.Domain;
 
 namespace BralaNia.Client.Models.Mappers;
 
@@ -13,11 +14,11 @@ internal static class PackageMapper
         var state = package.State switch
         {
             PackageRecognitionStates.Recognizing => RecognitionStates.Recognizing,
-            PackageRecognitionStates.Recognized => RecognitionStates.Success,
-            _ => RecognitionStates.Failure
+            PackageRecognitionStates.Recognized => RecognitionStates.Recognized,
+            _ => RecognitionStates.Error
         };
 
-        if (state != RecognitionStates.Success)
+        if (state != RecognitionStates.Recognized)
         {
             return new RecognitionResult
             {

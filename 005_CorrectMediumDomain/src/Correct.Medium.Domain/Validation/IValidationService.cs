@@ -1,6 +1,0 @@
-namespace Correct.Medium.Domain.Validation.Services;
-
-public interface IValidationService
-{
-    ValidationResult Validate();
-}
