@@ -14,6 +14,8 @@ namespace Correct.Medium.Handlers.Output.GoogleSheets
 
         public string? ApiKey { get; set; }
 
+        public string? BaseUri { get; set; }
+
         public string SheetId { get; set; }
 
         public string SheetName { get; set; }

@@ -32,7 +32,8 @@ public class HandlerModule : Module {
 
                 var sheetsService = new SheetsService(new BaseClientService.Initializer {
                     HttpClientInitializer = serviceAccountCredential,
-                    ApiKey = _settings.ApiKey
+                    ApiKey = _settings.ApiKey,
+                    BaseUri = _settings.BaseUri
                 });
 
                 return sheetsService;
