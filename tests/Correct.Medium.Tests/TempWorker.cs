@@ -68,7 +68,7 @@ public sealed class TempWorker : IDisposable
     }
 
     public string[] Names(string folder) =>
-        Directory.Exists(Path(folder)) ? Directory.GetFiles(Path(folder), "*", SearchOption.AllDirectories).Select(f => System.IO.Path.GetRelativePath(Path(folder), f)).Order().ToArray() : [];
+        Directory.Exists(Path(folder)) ? Directory.GetFiles(Path(folder), "*", SearchOption.AllDirectories).Select(f => System.IO.Path.GetRelativePath(Path(folder), f)).Order(StringComparer.Ordinal).ToArray() : [];
 
     public static string Field(string key, string value, double confidence = 0.9, int? table = null, int? row = null) =>
         JsonConvert.SerializeObject(new { fieldKey = key, fieldValue = value, confidence, tableIndex = table, tableRow = row });
