@@ -32,7 +32,7 @@ namespace Correct.Medium.Domain.Configuration.Fields
         /// single source.
         /// </summary>
         /// <example>
-        /// To retrieve the document number from a field, for example, the document number written on the bottom of an invoice, the <see cref="FieldSourceTypes.CustomField"/> source
+        /// To retrieve the document number from a field, for example, the document number written on the bottom of an invoice, the <see cref="FieldSourceTypes.Relative"/> source
         /// will be used to read the value from those. In the custom field, it will contain key for retrieving the information from an entry in that field. 
         /// </example>
         public string FieldKey { get; set; }
