@@ -35,8 +35,8 @@ public static class Program
         app.MapReconciliation();
         app.MapSeq();
 
-        Console.WriteLine($"Recognition stand-in: ApiKey \"{app.Services.GetRequiredService<RecognitionStandIn>().ApiKey}\", " +
-                          $"token for AuthToken \"{app.Services.GetRequiredService<RecognitionStandIn>().Token}\"");
+        var recognition = app.Services.GetRequiredService<RecognitionStandIn>();
+        Console.WriteLine($"Recognition stand-in: ApiKey \"{recognition.ApiKey}\", token for AuthToken \"{recognition.Token}\"");
         return app;
     }
 }

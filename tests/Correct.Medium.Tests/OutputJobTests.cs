@@ -1,4 +1,3 @@
-using System.Text;
 using Correct.Medium.Domain.Templates;
 using Microsoft.Extensions.DependencyInjection;
 using NPOI.XSSF.UserModel;
