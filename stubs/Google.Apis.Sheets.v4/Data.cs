@@ -15,6 +15,22 @@ namespace Google.Apis.Sheets.v4.Data
         [JsonProperty("updatedRows")] public virtual int? UpdatedRows { get; set; }
     }
 
+    public class Spreadsheet
+    {
+        [JsonProperty("sheets")] public virtual IList<Sheet> Sheets { get; set; }
+    }
+
+    public class Sheet
+    {
+        [JsonProperty("properties")] public virtual SheetProperties Properties { get; set; }
+    }
+
+    public class SheetProperties
+    {
+        [JsonProperty("sheetId")] public virtual int? SheetId { get; set; }
+        [JsonProperty("title")] public virtual string Title { get; set; }
+    }
+
     public class BatchUpdateSpreadsheetRequest
     {
         [JsonProperty("requests")] public virtual IList<Request> Requests { get; set; }

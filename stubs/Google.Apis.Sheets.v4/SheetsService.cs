@@ -62,6 +62,21 @@ namespace Google.Apis.Sheets.v4
 
         public virtual BatchUpdateRequest BatchUpdate(BatchUpdateSpreadsheetRequest body, string spreadsheetId) => new(_service, body, spreadsheetId);
 
+        public virtual GetRequest Get(string spreadsheetId) => new(_service, spreadsheetId);
+
+        public class GetRequest : SheetsBaseServiceRequest<Spreadsheet>
+        {
+            public GetRequest(IClientService service, string spreadsheetId) : base(service)
+            {
+                SpreadsheetId = spreadsheetId;
+                InitParameters();
+            }
+
+            public override string MethodName => "get";
+            public override string HttpMethod => "GET";
+            public override string RestPath => "v4/spreadsheets/{spreadsheetId}";
+        }
+
         public class BatchUpdateRequest : SheetsBaseServiceRequest<BatchUpdateSpreadsheetResponse>
         {
             private readonly BatchUpdateSpreadsheetRequest _body;

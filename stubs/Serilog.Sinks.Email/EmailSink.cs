@@ -30,7 +30,7 @@ namespace Serilog.Sinks.Email
         public EmailSink(EmailConnectionInfo connectionInfo, string outputTemplate)
         {
             _connectionInfo = connectionInfo ?? throw new ArgumentNullException(nameof(connectionInfo));
-            _formatter = new MessageTemplateTextFormatter(outputTemplate ?? EmailSinkExtensions.DefaultOutputTemplate);
+            _formatter = new MessageTemplateTextFormatter(outputTemplate);
         }
 
         public void Emit(LogEvent logEvent)

@@ -1,6 +1,7 @@
-// Stand-in for the Google Sheets API v4 calls GoogleSheetsOutputHandler makes: values get and update
-// and batchUpdate, on cells kept in memory per spreadsheet and sheet. Sign-in is not rebuilt: the
-// client's self-signed service-account token is accepted as it is.
+// Stand-in for the Google Sheets API v4 calls GoogleSheetsOutputHandler makes: spreadsheet get (its sheets,
+// numbered in the order they were made), values get and update and batchUpdate, on cells kept in memory
+// per spreadsheet and sheet. Sign-in is not rebuilt: the client's self-signed service-account token
+// is accepted as it is.
 using System.Collections.Concurrent;
 using System.Text.Json;
 using System.Text.Json.Nodes;
@@ -27,6 +28,12 @@ public class SheetsStandIn
         }
     }
 
+    public List<string> SheetNames(string spreadsheetId)
+    {
+        var sheets = _spreadsheets.GetOrAdd(spreadsheetId, _ => new Dictionary<string, List<List<string>>> { [FirstSheet] = [] });
+        lock (sheets) return sheets.Keys.ToList();
+    }
+
     public static (string sheet, string cells) SplitRange(string range)
     {
         var i = range.LastIndexOf('!');
@@ -41,6 +48,12 @@ public static class SheetsEndpoints
     public static void MapSheets(this WebApplication app)
     {
         var standIn = app.Services.GetRequiredService<SheetsStandIn>();
+
+        app.MapGet("v4/spreadsheets/{id}", (string id) => Results.Json(new
+        {
+            spreadsheetId = id,
+            sheets = standIn.SheetNames(id).Select((title, sheetId) => new { properties = new { sheetId, title } })
+        }));
 
         app.MapGet("v4/spreadsheets/{id}/values/{range}", (string id, string range) =>
         {
