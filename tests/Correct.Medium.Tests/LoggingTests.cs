@@ -17,7 +17,8 @@ public class LoggingTests
         var settings = new LoggerSettings
         {
             MinimumLevel = LogLevels.Info,
-            File = new FileLogDestination { IsEnabled = true, BaseDirectory = worker.Dir, FileNameTemplate = "worker-{Date}.log" }
+            File = new FileLogDestination { IsEnabled = true, BaseDirectory = worker.Dir, FileNameTemplate = "worker-{Date}.log" },
+            Mail = new MailLogDestination { IsEnabled = true, MinimumLevel = LogLevels.Fatal }
         };
         var builder = new ContainerBuilder();
         builder.RegisterModule(new SerilogLoggingModule(settings));

@@ -59,6 +59,25 @@ public class OutputJobTests(StandInFixture standIn)
     }
 
     [Fact]
+    public async Task FileSystem_keeps_documents_whose_cleaned_names_meet_and_fails_the_package_when_a_save_fails()
+    {
+        using var worker = new TempWorker();
+        File.WriteAllText(worker.Path("blocker"), "");
+        using var container = worker.Build("""
+            [ { "Type": "FileSystem", "Settings": { "DocumentFilePathTemplate": "{dir}/out/{fld.InvoiceNumber}?.pdf",
+                "UnrecognizedFilePathTemplate": "{dir}/blocker/{SourceFileName}.pdf", "UnrecognizedFieldTemplate": "none" } } ]
+            """);
+        worker.Drop("a.txt", Doc("Act", Field("InvoiceNumber", "A-1")), Doc("Act", Field("InvoiceNumber", "A-1")));
+        await ProcessAsync(container);
+        worker.Drop("b.txt", "loose page");
+        await ProcessAsync(container);
+
+        Assert.Equal(["A-1.pdf", "A-1_1.pdf"], worker.Names("out"));
+        Assert.Single(worker.Names("success"), f => f.StartsWith("a_"));
+        Assert.Single(worker.Names("error"), f => f.StartsWith("b_"));
+    }
+
+    [Fact]
     public async Task GoogleSheets_writes_rows_routes_them_by_sheet_conditions_and_flags_duplicates()
     {
         using var worker = new TempWorker();
@@ -70,7 +89,7 @@ public class OutputJobTests(StandInFixture standIn)
                 "SheetsSettings": { "Sheets": [ { "Name": "Acts", "Conditions": [ { "Field": "DocType", "Regex": "^Act$" } ] } ] },
                 "FieldsSettings": { "DocType": { "ColumnIndex": 0 }, "InvoiceNumber": { "ColumnIndex": 1 }, "ReceivedAt": { "ColumnIndex": 2 }, "IsDuplicate": { "ColumnIndex": 3 } } } } ]
             """);
-        var pages = new[] { Doc("Act", Field("InvoiceNumber", "A-1")), Doc("Bill", Field("InvoiceNumber", "B-1")) };
+        var pages = new[] { Doc("Act", Field("InvoiceNumber", "A-1", 0.4)), Doc("Bill", Field("InvoiceNumber", "B-1")) };
         worker.Drop("a.txt", pages);
         await ProcessAsync(container);
         worker.Drop("b.txt", pages);
@@ -80,6 +99,8 @@ public class OutputJobTests(StandInFixture standIn)
         var today = DateTime.Now.ToString("dd.MM.yyyy");
         Assert.Equal([["Bill", "B-1", today, ""], ["Bill", "B-1", today, "TRUE"]], sheets.Sheet(sheetId, null));
         Assert.Equal([["Act", "A-1", today, ""], ["Act", "A-1", today, "TRUE"]], sheets.Sheet(sheetId, "Acts"));
+        Assert.Contains($"{sheetId} sheet 1 row 0 column 1: font colour {{\"red\":1.0,\"green\":0.0,\"blue\":0.0,\"alpha\":1.0}}", sheets.FontColors);
+        Assert.Contains($"{sheetId} sheet 0 row 0 column 1: font colour {{\"red\":0.0,\"green\":0.0,\"blue\":0.0,\"alpha\":1.0}}", sheets.FontColors);
     }
 
     [Fact]

@@ -28,7 +28,7 @@ public sealed class TempWorker : IDisposable
 
     public string Path(string relative) => System.IO.Path.Combine(Dir, relative);
 
-    public IContainer Build(string outputs, string inputDirectory = null, int maxFiles = 5, string apiKey = RecognitionStandIn.DefaultApiKey)
+    public IContainer Build(string outputs, string inputDirectory = null, int maxFiles = 5, string apiKey = RecognitionStandIn.DefaultApiKey, bool recursive = false)
     {
         var settings = JsonConvert.DeserializeObject<AppSettings>($$"""
             {
@@ -38,7 +38,7 @@ public sealed class TempWorker : IDisposable
               "Handlers": {
                 "Inputs": [ { "Type": "FileSystem", "Settings": {
                   "SearchPattern": "*.txt", "InputDirectory": "{{inputDirectory ?? Path("in")}}", "ProcessingDirectory": "{{Path("processing")}}",
-                  "SuccessDirectory": "{{Path("success")}}", "ErrorDirectory": "{{Path("error")}}", "MaxFilesInPackage": {{maxFiles}},
+                  "SuccessDirectory": "{{Path("success")}}", "ErrorDirectory": "{{Path("error")}}", "MaxFilesInPackage": {{maxFiles}}, "RecursiveSearch": {{(recursive ? "true" : "false")}},
                   "UseDirectoryForDocumentsWithoutRequiredFields": true, "DocumentsWithoutRequiredFieldsDirectory": "{{Path("norequired")}}" } } ],
                 "Outputs": {{outputs.Replace("{dir}", Dir)}}
               },

@@ -1,3 +1,4 @@
+using System.Globalization;
 using Correct.Medium.App.Worker.Autofac;
 using Correct.Medium.Domain.Configuration.Fields;
 using Correct.Medium.Domain.Handlers;
@@ -52,18 +53,33 @@ public class TemplateRulesTests
         Assert.Equal("D.MTH.Y", _processor.GetFieldFormat("{ReceivedAt:D.MTH.Y}"));
         Assert.Equal("YMTHD", _processor.GetFieldFormat("{ReceivedAt}"));
         Assert.Equal("YMTHD", _processor.GetFieldFormat(null));
+
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("en-US");
+        try
+        {
+            var december = new TemplateData(7, new DateTimeOffset(2026, 12, 5, 12, 0, 0, TimeSpan.Zero).ToLocalTime(), Document);
+            Assert.Equal("05 December 2026", _processor.Process("{ReceivedAt:D MTHN Y}", december, "none", Resolver()));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 
     [Fact]
     public void GetField_reads_each_source_type()
     {
-        var resolver = Resolver(new() { ["Code"] = From(FieldSourceTypes.Codes) });
+        var resolver = Resolver(new() { ["Code"] = From(FieldSourceTypes.Codes), ["RowName"] = From(FieldSourceTypes.Relative, new() { FieldKey = "Name" }) });
 
         Assert.Equal(("No 123-A", 0.8f), Get(new FieldSettings()));
         Assert.Equal(("x, y", null), Get(new FieldSettings(), "Tag"));
         Assert.Equal(("row", 0.3f), Get(new FieldSettings(), "Name", row: 1));
         Assert.Equal(("Act", null), Get(new FieldSettings(), "doctype"));
         Assert.Equal(("No 123-A", 0.8f), Get(From(FieldSourceTypes.Relative, new() { FieldKey = "number" })));
+        Assert.Equal(("x, y", null), Get(From(FieldSourceTypes.Relative, new() { FieldKey = "Tag" })));
+        Assert.Equal(("row", 0.3f), Get(From(FieldSourceTypes.Relative, new() { FieldKey = "Name" }), row: 1));
+        Assert.Equal(("row", 1f), Get(From(FieldSourceTypes.SetField, new() { Name = "RowName" }), resolver: resolver, row: 1));
         Assert.Equal(("BC-9", 1f), Get(From(FieldSourceTypes.Codes)));
         Assert.Equal(("scan.pdf", 1f), Get(From(FieldSourceTypes.OriginalFileName)));
         Assert.Equal(("BC-9", 1f), Get(From(FieldSourceTypes.SetField, new() { Name = "Code" }), resolver: resolver));
@@ -82,6 +98,7 @@ public class TemplateRulesTests
         Assert.Equal("#123-A", Get(Relative("Number", null, new FieldReplacement { From = "No ", To = "#" }, new FieldReplacement { From = "", To = "default" })).Item1);
         Assert.Equal("default", Get(Relative("Number", null, new FieldReplacement { From = "Z", To = "#" }, new FieldReplacement { From = "", To = "default" })).Item1);
         Assert.Equal("n/a", Get(Relative("Missing", null, new FieldReplacement { From = "null", To = "n/a" })).Item1);
+        Assert.Null(Get(From(FieldSourceTypes.Relative, new() { FieldKey = "Missing" })).Item1);
 
         var fallback = new FieldSettings
         {

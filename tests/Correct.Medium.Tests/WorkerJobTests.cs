@@ -57,6 +57,22 @@ public class WorkerJobTests
     }
 
     [Fact]
+    public async Task Input_keeps_apart_same_named_files_from_subfolders()
+    {
+        using var worker = new TempWorker();
+        using var container = worker.Build("[]", recursive: true);
+        foreach (var folder in new[] { "1", "2", "3", "4", "5" })
+            Directory.CreateDirectory(worker.Path($"in/{folder}"));
+        foreach (var folder in new[] { "1", "2", "3", "4", "5" })
+            worker.Drop($"{folder}/scan.txt", Doc("Act", Field("InvoiceNumber", folder)));
+
+        await ProcessAsync(container);
+
+        Assert.Equal(5, worker.Names("success").Length);
+        Assert.Empty(worker.Names("error"));
+    }
+
+    [Fact]
     public async Task Input_files_go_to_the_error_folder_when_an_output_fails()
     {
         using var worker = new TempWorker();

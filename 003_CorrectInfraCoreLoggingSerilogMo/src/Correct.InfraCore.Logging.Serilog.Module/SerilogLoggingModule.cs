@@ -103,6 +103,11 @@ namespace Correct.InfraCore.Logging.Serilog.Module {
                 EnableSsl = sink.EnableSsl
             };
 
+            if (String.IsNullOrWhiteSpace(sink.MessageTemplate)) {
+                configuration.WriteTo.Email(emailConnectionInfo,
+                                            restrictedToMinimumLevel: sink.MinimumLevel.GetValueOrDefault(_settings.MinimumLevel).ToSerilogLevel());
+                return;
+            }
             configuration.WriteTo.Email(emailConnectionInfo,
                                         sink.MessageTemplate,
                                         restrictedToMinimumLevel: sink.MinimumLevel.GetValueOrDefault(_settings.MinimumLevel).ToSerilogLevel());

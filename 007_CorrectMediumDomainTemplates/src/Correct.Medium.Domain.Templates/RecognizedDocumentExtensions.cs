@@ -44,7 +44,7 @@ namespace Correct.Medium.Domain.Templates
                         FieldSourceTypes.Codes => doc.Codes?.FirstOrDefault()?.Value,
                         FieldSourceTypes.OriginalFileName => doc.Pages.FirstOrDefault()?.InputFile?.Name,
                         FieldSourceTypes.Relative => GetFieldValue(fieldSourceSettings.FieldKey, rowIndex, fields)?.Value,
-                        FieldSourceTypes.SetField => GetField(doc, packageId, fieldSourceSettings.Name, resolver.Resolve(fieldSourceSettings.Name), templateProcessor, resolver).Item1,
+                        FieldSourceTypes.SetField => GetField(doc, packageId, fieldSourceSettings.Name, resolver.Resolve(fieldSourceSettings.Name), templateProcessor, resolver, rowIndex).Item1,
                         FieldSourceTypes.StampsCorresponding => GetStampCorrespondingValue(fieldSourceSettings.FieldKey, doc.StampsCorresponding)?.Value ?? null,
                         _ => throw new ArgumentOutOfRangeException($"В конфигурационном файле найден неизвестный тип источника {sourceType}. Пожалуйста, обратитесь в техподдержку")
                     };
@@ -61,7 +61,7 @@ namespace Correct.Medium.Domain.Templates
 
                     if (string.IsNullOrWhiteSpace(fieldResult))
                     {
-                        if (fieldSourceSettings.Replacements.Any(x => x.From == "null"))
+                        if (fieldSourceSettings.Replacements?.Any(x => x.From == "null") == true)
                         {
                             fieldResult = fieldSourceSettings.Replacements.First(x => x.From == "null").To;
                             break;
@@ -90,8 +90,7 @@ namespace Correct.Medium.Domain.Templates
 
                         if (sourceType == FieldSourceTypes.Relative)
                         {
-                            confindence = fields.SingleOrDefault(f => !f.TableRow.HasValue &&
-                                                                      f.Key.Equals(fieldSourceSettings.FieldKey, StringComparison.OrdinalIgnoreCase))?.Confidence;
+                            confindence = GetFieldValue(fieldSourceSettings.FieldKey, rowIndex, fields)?.Confidence;
                         }
                         
                         if (fieldResult is not null)

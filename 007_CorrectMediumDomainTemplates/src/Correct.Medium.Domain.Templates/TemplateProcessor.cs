@@ -151,13 +151,14 @@ public class TemplateProcessor: ITemplateProcessor
 
     private string FormatDate(DateTime dateTime, string customFormat)
     {
-        return customFormat.Replace("MTHN", dateTime.ToString("MMMM"))
+        return customFormat.Replace("MTHN", "\u0001")
                             .Replace("MTH", dateTime.ToString("MM"))
                             .Replace("Y", dateTime.ToString("yyyy"))
                             .Replace("Q", ((int)Math.Ceiling((double)dateTime.Month / 3)).ToString())
                             .Replace("D", dateTime.ToString("dd"))
                             .Replace("H", dateTime.ToString("HH"))
                             .Replace("M", dateTime.ToString("mm"))
-                            .Replace("S", dateTime.ToString("ss"));
+                            .Replace("S", dateTime.ToString("ss"))
+                            .Replace("\u0001", dateTime.ToString("MMMM"));
     }
 }

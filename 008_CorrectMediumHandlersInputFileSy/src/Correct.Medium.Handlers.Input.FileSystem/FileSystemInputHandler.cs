@@ -199,6 +199,8 @@ namespace Correct.Medium.Handlers.Input.FileSystem
                 }
 
                 string newLocation = Path.Combine(newDirectory, fileName);
+                for (int i = 1; appendTimestamp && File.Exists(newLocation); i++) // одноименные файлы из подпапок в один момент времени
+                    newLocation = Path.Combine(newDirectory, Path.GetFileNameWithoutExtension(f.Location) + $"_{i}" + timestamp + Path.GetExtension(f.Location));
 
                 File.Move(f.Location, newLocation, true);
 

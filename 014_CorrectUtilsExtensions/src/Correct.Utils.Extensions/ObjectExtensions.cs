@@ -18,16 +18,16 @@ namespace Correct.Utils.Extensions.Common
                 throw exception;
             }
 
-            argumentName = string.IsNullOrWhiteSpace(argumentName)
+            var wrappedArgumentName = string.IsNullOrWhiteSpace(argumentName)
                     ? string.Empty
                     : $"{argumentName.Wrap("\"")} ";
 
             var method = new StackFrame(1, true).GetMethod();
 
             var exceptionMessage = new StringBuilder();
-            exceptionMessage.Append(string.IsNullOrWhiteSpace(argumentName)
+            exceptionMessage.Append(string.IsNullOrWhiteSpace(wrappedArgumentName)
                 ? "Неизвестный аргумент "
-                : $"Аргумент {argumentName}");
+                : $"Аргумент {wrappedArgumentName}");
             exceptionMessage.Append($"в методе \"{method.Name}\" не может быть null");
 
             throw new ArgumentNullException(argumentName, exceptionMessage.ToString());

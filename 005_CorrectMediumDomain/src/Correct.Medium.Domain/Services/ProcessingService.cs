@@ -84,7 +84,7 @@ public class ProcessingService : IProcessingService
         {
             LogManager.GetLogger().Error($"{{@handler}}: {logOnError}. " +
                 $"Будет вызван метод {{@onError}}", ex,
-                new object[] { handler.GetType().Name, additionalLogParams?.Concat(new[] { onErrorMethodName }) });
+                new object[] { handler.GetType().Name }.Concat(additionalLogParams ?? Array.Empty<object>()).Append(onErrorMethodName).ToArray());
 
             try
             {
@@ -232,7 +232,7 @@ public class ProcessingService : IProcessingService
                         break;
 
                     case RecognitionStates.Error:
-                        foreach (var handler in outputHandlers)
+                        foreach (var handler in outputHandlers.Concat<IHandler>(inputHandlers))
                             OnCatch(null, handler, inputData,
                                 "неизвестная ошибка при получении результатов распознавания. ID пакета: {@id}", id);
 

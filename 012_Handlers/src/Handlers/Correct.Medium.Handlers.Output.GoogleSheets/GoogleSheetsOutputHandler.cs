@@ -15,6 +15,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
 using static Google.Apis.Sheets.v4.SpreadsheetsResource;
+using Sheet = Correct.Medium.Domain.Configuration.Sheets.Sheet;
 
 namespace Correct.Medium.Handlers.Output.GoogleSheets
 {
@@ -58,8 +59,11 @@ namespace Correct.Medium.Handlers.Output.GoogleSheets
                 var rowsCount = oldvalues != null && oldvalues.Any() ? oldvalues.Count : 0;
                 var colsCount = _settings.FieldsSettings.Max(s => s.Value.ColumnIndex) + 1;
                 var updateFontColorRequests = new List<Request>();
+                var gridSheetId = sheet.Name != null
+                    ? _client.Spreadsheets.Get(_settings.SheetId).Execute().Sheets.First(s => s.Properties.Title == sheet.Name).Properties.SheetId
+                    : 0;
 
-                var newvalues = GetValues(recognitionResult, filteredDocuments, rowsCount, colsCount, updateFontColorRequests);
+                var newvalues = GetValues(recognitionResult, filteredDocuments, rowsCount, colsCount, updateFontColorRequests, gridSheetId);
 
                 if (_settings.DuplicateDocumentSettings != null)
                     newvalues = CheckForDuplicate(oldvalues, newvalues);
@@ -173,7 +177,7 @@ namespace Correct.Medium.Handlers.Output.GoogleSheets
                 {
                     LogManager.GetLogger().Warning($"Непредвиденная ошибка при попытке чтения из Google Sheets. Попытка {count + 1}/10");
 
-                    if (count == 10)
+                    if (count == 9)
                         throw;
 
                     Thread.Sleep(3000);
@@ -197,7 +201,7 @@ namespace Correct.Medium.Handlers.Output.GoogleSheets
                 {
                     LogManager.GetLogger().Warning($"Непредвиденная ошибка при попытке записи в Google Sheets. Попытка {count + 1}/10");
 
-                    if (count == 10)
+                    if (count == 9)
                         throw;
 
                     Thread.Sleep(10000);
@@ -223,7 +227,7 @@ namespace Correct.Medium.Handlers.Output.GoogleSheets
             return request.Execute();
         }
 
-        private IList<IList<object?>> GetValues(RecognitionResult recognitionResult, IEnumerable<RecognizedDocument> sheetDocs, int rowsCount, int colsCount, List<Request> updateFontColorRequests)
+        private IList<IList<object?>> GetValues(RecognitionResult recognitionResult, IEnumerable<RecognizedDocument> sheetDocs, int rowsCount, int colsCount, List<Request> updateFontColorRequests, int? gridSheetId)
         {
             return sheetDocs.Select((d, i) =>
             {
@@ -240,7 +244,7 @@ namespace Correct.Medium.Handlers.Output.GoogleSheets
 
                     if (!string.IsNullOrWhiteSpace(value))
                     {
-                        updateFontColorRequests.Add(GenerateUpdateFontColorRequest(1, rowsCount + i, columnIndex));
+                        updateFontColorRequests.Add(GenerateUpdateFontColorRequest(confidence, rowsCount + i, columnIndex, gridSheetId));
                         values.Add(value);
                     }
                     else
@@ -269,7 +273,7 @@ namespace Correct.Medium.Handlers.Output.GoogleSheets
             }));
         }
 
-        private Request GenerateUpdateFontColorRequest(float? confidence, int row, int column)
+        private Request GenerateUpdateFontColorRequest(float? confidence, int row, int column, int? gridSheetId)
         {
             string? color;
             if (!confidence.HasValue)
@@ -298,7 +302,7 @@ namespace Correct.Medium.Handlers.Output.GoogleSheets
                     Fields = "*",
                     Range = new GridRange
                     {
-                        SheetId = 0,
+                        SheetId = gridSheetId,
                         StartRowIndex = row,
                         EndRowIndex = row + 1,
                         StartColumnIndex = column,

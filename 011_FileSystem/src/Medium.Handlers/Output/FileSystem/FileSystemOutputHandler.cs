@@ -94,6 +94,7 @@ public class FileSystemOutputHandler : IOutputHandler
             };
             templateData.AddRange(temps);
         }
+        var saveErrors = new List<Exception>();
         foreach (var data in templateData)
         {
             var template = data.Document.DocType == null
@@ -115,11 +116,16 @@ public class FileSystemOutputHandler : IOutputHandler
                     var document = _pdfCreator.GetPdf(recognitionResult.PackageId, data.Document.Pages);
                     Save(filePath, document);
                 }
-                catch
+                catch (Exception e)
                 {
+                    saveErrors.Add(e);
                     continue;
                 }
             }
+        }
+        if (saveErrors.Any())
+        {
+            throw new AggregateException($"Не удалось сохранить документы пакета {recognitionResult.PackageId}", saveErrors);
         }
         if (string.IsNullOrWhiteSpace(_settings.RecognitionResultFilePathTemplate))
         {
@@ -159,6 +165,7 @@ public class FileSystemOutputHandler : IOutputHandler
             Directory.CreateDirectory(directory!);
         }
 
+        filePath = filePath.Replace("\"", "'").Replace("?", string.Empty);
         var i = 1;
         var resultFilePath = filePath;
         while (File.Exists(resultFilePath))
