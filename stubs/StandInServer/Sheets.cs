@@ -18,9 +18,12 @@ public class SheetsStandIn
 
     public readonly ConcurrentQueue<string> FontColors = new();
 
+    private Dictionary<string, List<List<string>>> Spreadsheet(string spreadsheetId) =>
+        _spreadsheets.GetOrAdd(spreadsheetId, _ => new Dictionary<string, List<List<string>>> { [FirstSheet] = [] });
+
     public List<List<string>> Sheet(string spreadsheetId, string sheetName)
     {
-        var sheets = _spreadsheets.GetOrAdd(spreadsheetId, _ => new Dictionary<string, List<List<string>>> { [FirstSheet] = [] });
+        var sheets = Spreadsheet(spreadsheetId);
         lock (sheets)
         {
             sheetName ??= sheets.Keys.First();
@@ -30,7 +33,7 @@ public class SheetsStandIn
 
     public List<string> SheetNames(string spreadsheetId)
     {
-        var sheets = _spreadsheets.GetOrAdd(spreadsheetId, _ => new Dictionary<string, List<List<string>>> { [FirstSheet] = [] });
+        var sheets = Spreadsheet(spreadsheetId);
         lock (sheets) return sheets.Keys.ToList();
     }
 

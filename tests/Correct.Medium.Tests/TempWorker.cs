@@ -63,8 +63,9 @@ public sealed class TempWorker : IDisposable
 
     public void Drop(string name, params string[] pages)
     {
-        Directory.CreateDirectory(Path("in"));
-        File.WriteAllText(Path($"in/{name}"), string.Join("\f", pages));
+        var file = Path($"in/{name}");
+        Directory.CreateDirectory(System.IO.Path.GetDirectoryName(file)!);
+        File.WriteAllText(file, string.Join("\f", pages));
     }
 
     public string[] Names(string folder) =>

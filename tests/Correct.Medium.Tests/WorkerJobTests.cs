@@ -62,8 +62,6 @@ public class WorkerJobTests
         using var worker = new TempWorker();
         using var container = worker.Build("[]", recursive: true);
         foreach (var folder in new[] { "1", "2", "3", "4", "5" })
-            Directory.CreateDirectory(worker.Path($"in/{folder}"));
-        foreach (var folder in new[] { "1", "2", "3", "4", "5" })
             worker.Drop($"{folder}/scan.txt", Doc("Act", Field("InvoiceNumber", folder)));
 
         await ProcessAsync(container);

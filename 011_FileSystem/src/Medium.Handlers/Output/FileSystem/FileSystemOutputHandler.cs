@@ -157,15 +157,14 @@ public class FileSystemOutputHandler : IOutputHandler
 
     static void Save(string filePath, byte[] content)
     {
+        filePath = filePath.Replace("\"", "'").Replace("?", string.Empty);
         var directory = Path.GetDirectoryName(filePath);
-        directory = directory?.Replace("\"", "'").Replace("?", string.Empty);
 
         if (!Directory.Exists(directory))
         {
             Directory.CreateDirectory(directory!);
         }
 
-        filePath = filePath.Replace("\"", "'").Replace("?", string.Empty);
         var i = 1;
         var resultFilePath = filePath;
         while (File.Exists(resultFilePath))
@@ -173,7 +172,6 @@ public class FileSystemOutputHandler : IOutputHandler
             resultFilePath = Path.Combine(directory!, $"{Path.GetFileNameWithoutExtension(filePath)}_{i}{Path.GetExtension(filePath)}");
             i++;
         }
-        resultFilePath = resultFilePath.Replace("\"", "'").Replace("?", string.Empty);
         File.WriteAllBytes(resultFilePath, content);
     }
 }
