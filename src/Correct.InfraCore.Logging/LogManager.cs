@@ -10,8 +10,7 @@ namespace Correct.InfraCore.Logging
         {
             if (Instance == null)
             {
-                var dummyLogger = new DummyLogger();
-                Instance = dummyLogger;
+                Instance = new DummyLogger();
             }
 
             return Instance;

@@ -30,13 +30,11 @@ public class HandlerModule : Module {
                     serviceAccountCredential = ServiceAccountCredential.FromServiceAccountData(ms);
                 }
 
-                var sheetsService = new SheetsService(new BaseClientService.Initializer {
+                return new SheetsService(new BaseClientService.Initializer {
                     HttpClientInitializer = serviceAccountCredential,
                     ApiKey = _settings.ApiKey,
                     BaseUri = _settings.BaseUri
                 });
-
-                return sheetsService;
             })
             .AsSelf();
 
