@@ -32,7 +32,7 @@ namespace Correct.Medium.Domain.Templates
             }
 
             string? fieldResult = null;
-            float? confindence = 1;
+            float? confidence = 1;
             if (settings.Sources?.Any() == true)
             {
                 foreach (var source in settings.Sources)
@@ -45,7 +45,7 @@ namespace Correct.Medium.Domain.Templates
                         FieldSourceTypes.OriginalFileName => doc.Pages.FirstOrDefault()?.InputFile?.Name,
                         FieldSourceTypes.Relative => GetFieldValue(fieldSourceSettings.FieldKey, rowIndex, fields)?.Value,
                         FieldSourceTypes.SetField => GetField(doc, packageId, fieldSourceSettings.Name, resolver.Resolve(fieldSourceSettings.Name), templateProcessor, resolver, rowIndex).Item1,
-                        FieldSourceTypes.StampsCorresponding => GetStampCorrespondingValue(fieldSourceSettings.FieldKey, doc.StampsCorresponding)?.Value ?? null,
+                        FieldSourceTypes.StampsCorresponding => GetStampCorrespondingValue(fieldSourceSettings.FieldKey, doc.StampsCorresponding)?.Value,
                         _ => throw new ArgumentOutOfRangeException($"В конфигурационном файле найден неизвестный тип источника {sourceType}. Пожалуйста, обратитесь в техподдержку")
                     };
                     
@@ -90,7 +90,7 @@ namespace Correct.Medium.Domain.Templates
 
                         if (sourceType == FieldSourceTypes.Relative)
                         {
-                            confindence = GetFieldValue(fieldSourceSettings.FieldKey, rowIndex, fields)?.Confidence;
+                            confidence = GetFieldValue(fieldSourceSettings.FieldKey, rowIndex, fields)?.Confidence;
                         }
                         
                         if (fieldResult is not null)
@@ -107,7 +107,7 @@ namespace Correct.Medium.Domain.Templates
                 }), null, null, rowIndex);
             }
             
-            return (fieldResult, confindence, null);
+            return (fieldResult, confidence, null);
         }
 
         public static bool AllRequiredFieldsHasValue(this RecognizedDocument doc, int packageId, ITemplateProcessor templateProcessor, IFieldSettingsResolver resolver)

@@ -81,9 +81,9 @@ public class ExcelHandler : IOutputHandler
                 foreach (var fieldSetting in _settings.FieldsSettings)
                 {
                     var fieldGroupSettings = _fieldSettingsResolver.Resolve(fieldSetting.Key);
-                    var fieldIndex = fieldSetting.Key.StartsWith("Table_") ? i : (int?) null;
+                    var tableRowIndex = fieldSetting.Key.StartsWith("Table_") ? i : (int?) null;
                     var fieldName = fieldSetting.Key.StartsWith("Table_") ? fieldSetting.Key.Substring("Table_".Length) : fieldSetting.Key;
-                    var field = recognizedDoc.GetField(recognitionResult.PackageId, fieldName, fieldGroupSettings, _processor, _fieldSettingsResolver, fieldIndex);
+                    var field = recognizedDoc.GetField(recognitionResult.PackageId, fieldName, fieldGroupSettings, _processor, _fieldSettingsResolver, tableRowIndex);
                     if (!string.IsNullOrWhiteSpace(field.recognized))
                     {
                         int columnIndex = fieldSetting.Value.ColumnIndex;

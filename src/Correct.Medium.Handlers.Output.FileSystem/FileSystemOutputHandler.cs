@@ -63,7 +63,7 @@ public class FileSystemOutputHandler : IOutputHandler
         var templateData = recognitionResult.ToTemplateData().ToList();
         if (recognitionResult.Unrecognized?.Any() == true)
         {
-            IEnumerable<TemplateData> temps = _settings.UnrecognizedFilesGroupType switch
+            IEnumerable<TemplateData> unrecognizedTemplateData = _settings.UnrecognizedFilesGroupType switch
             {
                 FileGroupTypes.Single => recognitionResult.Unrecognized.Select(u =>
                 {
@@ -92,7 +92,7 @@ public class FileSystemOutputHandler : IOutputHandler
                     }).ToList(),
                 _ => throw new ArgumentOutOfRangeException($"Неизвестное значение перечисления типов группировки файлов: {_settings.UnrecognizedFilesGroupType}"),
             };
-            templateData.AddRange(temps);
+            templateData.AddRange(unrecognizedTemplateData);
         }
         var saveErrors = new List<Exception>();
         foreach (var data in templateData)

@@ -9,7 +9,6 @@ using Correct.Medium.Domain.Validation.Services;
 using Correct.InfraCore.Logging.Serilog.Module;
 using BralaNia.Client.Autofac;
 using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 using System.Reflection;
 using Module = Autofac.Module;
 
@@ -39,7 +38,7 @@ namespace Correct.Medium.App.Worker.Autofac
             {
                 var assembly = Assembly.LoadFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, handlerAssembly.Assembly));
 
-                var module = assembly.GetTypes().Single(t => t.GetCustomAttribute<HandlerModuleAttribute>() != null);
+                var moduleType = assembly.GetTypes().Single(t => t.GetCustomAttribute<HandlerModuleAttribute>() != null);
                 var settingsType = assembly.GetTypes().Single(t => t.GetCustomAttribute<HandlerSettingsAttribute>() != null);
 
                 var handlerSettings = handlerAssembly.Type switch
@@ -53,9 +52,9 @@ namespace Correct.Medium.App.Worker.Autofac
                 {
                     if (settings.Disable) continue;
 
-                    var settingsObject = JsonConvert.DeserializeObject(((JValue)settings.Settings).Value.ToString(), settingsType);
-                    var workerModule = (Module)Activator.CreateInstance(module, settingsObject);
-                    builder.RegisterModule(workerModule);
+                    var settingsObject = JsonConvert.DeserializeObject(settings.Settings.Value.ToString(), settingsType);
+                    var handlerModule = (Module)Activator.CreateInstance(moduleType, settingsObject);
+                    builder.RegisterModule(handlerModule);
 
                     handlers.Add(new HandlerMetadata
                     {
