@@ -44,7 +44,7 @@ namespace Correct.Medium.Domain.Templates
                         FieldSourceTypes.Codes => doc.Codes?.FirstOrDefault()?.Value,
                         FieldSourceTypes.OriginalFileName => doc.Pages.FirstOrDefault()?.InputFile?.Name,
                         FieldSourceTypes.Relative => GetFieldValue(fieldSourceSettings.FieldKey, rowIndex, fields)?.Value,
-                        FieldSourceTypes.SetField => GetField(doc, packageId, fieldSourceSettings.Name, resolver.Resolve(fieldSourceSettings.Name), templateProcessor, resolver, rowIndex).Item1,
+                        FieldSourceTypes.SetField => GetField(doc, packageId, fieldSourceSettings.Name, resolver.Resolve(fieldSourceSettings.Name), templateProcessor, resolver, rowIndex).recognized,
                         FieldSourceTypes.StampsCorresponding => GetStampCorrespondingValue(fieldSourceSettings.FieldKey, doc.StampsCorresponding)?.Value,
                         _ => throw new ArgumentOutOfRangeException($"В конфигурационном файле найден неизвестный тип источника {sourceType}. Пожалуйста, обратитесь в техподдержку")
                     };
@@ -114,7 +114,7 @@ namespace Correct.Medium.Domain.Templates
         {
             return !resolver.GetFieldNames()
                 .Where(name => resolver.Resolve(name).Required)
-                .Any(name => string.IsNullOrWhiteSpace(doc.GetField(packageId, name, resolver.Resolve(name), templateProcessor, resolver).Item1));
+                .Any(name => string.IsNullOrWhiteSpace(doc.GetField(packageId, name, resolver.Resolve(name), templateProcessor, resolver).recognized));
         }
 
         private static RecognizedField? GetFieldValue(string fieldKey, int? rowIndex, List<RecognizedField> fields)

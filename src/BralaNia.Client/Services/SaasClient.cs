@@ -220,7 +220,7 @@ public class SaasClient : IRecognitionService
             {
                 var result = await GetResultInternalAsync(id);
 
-                return result.Item1.ToRecognitionResult(result.Item2, inputFiles);
+                return result.Item1.ToRecognitionResult(result.rawBytes, inputFiles);
             }
             catch
             {
